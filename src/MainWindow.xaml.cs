@@ -230,9 +230,9 @@ public partial class MainWindow : Window
             + "Net Kasa    : " + Money(cashBalance) + "\n\n"
             + "Borçlu Daireler\n" + Line() + "\n" + DebtorSummary());
         details.Children.Add(Card(left));
-        var right = ReadOnlyText("Son Yapılan İşlemler\n" + Line() + "\n" + RecentAuditText());
+        var right = Card(ReadOnlyText("Son Yapılan İşlemler\n" + Line() + "\n" + RecentAuditText()));
         Grid.SetColumn(right, 1);
-        details.Children.Add(Card(right));
+        details.Children.Add(right);
         Grid.SetRow(details, 1);
         root.Children.Add(details);
         return root;
@@ -282,7 +282,7 @@ public partial class MainWindow : Window
         root.Children.Add(Card(form));
 
         _moduleHint = new TextBlock { Text = HintFor(module), Foreground = Brush("#94A3B8"), Margin = new Thickness(0, 8, 0, 10), TextWrapping = TextWrapping.Wrap };
-        Grid.SetRow(_moduleHint, 1);
+        Grid.SetRow(_moduleHint, 0);
         var host = new Grid();
         host.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
         host.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
@@ -380,15 +380,15 @@ public partial class MainWindow : Window
         header.Children.Add(circle);
         var textStack = new StackPanel();
         textStack.Children.Add(new TextBlock { Text = "Melrerex Suite", FontSize = 26, FontWeight = FontWeights.Black, Foreground = Brushes.White });
-        textStack.Children.Add(new TextBlock { Text = "C# WPF Masa�st� Uygulama", Foreground = Brush("#94A3B8"), Margin = new Thickness(0, 4, 0, 0) });
+        textStack.Children.Add(new TextBlock { Text = "C# WPF Masaüstü Uygulama", Foreground = Brush("#94A3B8"), Margin = new Thickness(0, 4, 0, 0) });
         header.Children.Add(textStack);
         panel.Children.Add(header);
 
         // Info rows
-        AddDevInfoCard(panel, "GEL��T�R�C�", "Deniz Arslan");
+        AddDevInfoCard(panel, "GELİŞTİRİCİ", "Deniz Arslan");
         AddDevInfoCard(panel, "E-POSTA", "deniz.arslan@suite.example");
         AddDevInfoCard(panel, "TELEFON", "0500 000 00 00");
-        AddDevInfoCard(panel, "WEB S�TES�", "www.suite.example");
+        AddDevInfoCard(panel, "WEB SİTESİ", "www.suite.example");
 
         // Copyright footer
         var footer = new Border { Background = Brush("#111827"), BorderBrush = Brush("#1E293B"), BorderThickness = new Thickness(1), CornerRadius = new CornerRadius(10), Padding = new Thickness(22, 18, 22, 18), Margin = new Thickness(0, 24, 0, 0) };
@@ -654,8 +654,7 @@ public partial class MainWindow : Window
     private void UpsertApartment()
     {
         var id = ToInt(Value("Id"));
-        // An Id of 0 or an unknown Id creates a new record. The audit action is still "update"
-        // whenever a positive Id was typed, even if no match was found.
+        // An Id of 0 or an unknown Id creates a new record, and the audit action is then "create".
         var record = id > 0 ? _store.Apartments.FirstOrDefault(x => x.Id == id) : null;
         var old = Snapshot(record);
         if (record is null)
@@ -676,7 +675,7 @@ public partial class MainWindow : Window
         Touch(record);
         // Contains keeps an edited record from being added a second time.
         if (!_store.Apartments.Contains(record)) _store.Apartments.Add(record);
-        Audit("apartments", record.Id, id > 0 ? "update" : "create", old, Snapshot(record));
+        Audit("apartments", record.Id, old == "" ? "create" : "update", old, Snapshot(record));
     }
 
     private void UpsertResident()
@@ -701,7 +700,7 @@ public partial class MainWindow : Window
         record.Status = string.IsNullOrWhiteSpace(record.MoveOutDate) ? "Aktif" : "Tasindi";
         Touch(record);
         if (!_store.Residents.Contains(record)) _store.Residents.Add(record);
-        Audit("residents", record.Id, id > 0 ? "update" : "create", old, Snapshot(record));
+        Audit("residents", record.Id, old == "" ? "create" : "update", old, Snapshot(record));
     }
 
     private void UpsertCash(string source)
@@ -722,7 +721,7 @@ public partial class MainWindow : Window
         record.Source = source;
         Touch(record);
         if (!_store.CashMovements.Contains(record)) _store.CashMovements.Add(record);
-        Audit("cash_movements", record.Id, id > 0 ? "update" : "create", old, Snapshot(record));
+        Audit("cash_movements", record.Id, old == "" ? "create" : "update", old, Snapshot(record));
     }
 
     private void UpsertMaintenance()
@@ -743,7 +742,7 @@ public partial class MainWindow : Window
         record.Description = Value("Description");
         Touch(record);
         if (!_store.Maintenance.Contains(record)) _store.Maintenance.Add(record);
-        Audit("maintenance_requests", record.Id, id > 0 ? "update" : "create", old, Snapshot(record));
+        Audit("maintenance_requests", record.Id, old == "" ? "create" : "update", old, Snapshot(record));
     }
 
     private void UpsertAnnouncement()
@@ -759,7 +758,7 @@ public partial class MainWindow : Window
         record.Status = Value("Status");
         Touch(record);
         if (!_store.Announcements.Contains(record)) _store.Announcements.Add(record);
-        Audit("announcements", record.Id, id > 0 ? "update" : "create", old, Snapshot(record));
+        Audit("announcements", record.Id, old == "" ? "create" : "update", old, Snapshot(record));
     }
 
     private void UpsertMeeting()
@@ -777,7 +776,7 @@ public partial class MainWindow : Window
         record.Status = Value("Status");
         Touch(record);
         if (!_store.Meetings.Contains(record)) _store.Meetings.Add(record);
-        Audit("meetings", record.Id, id > 0 ? "update" : "create", old, Snapshot(record));
+        Audit("meetings", record.Id, old == "" ? "create" : "update", old, Snapshot(record));
     }
 
     private void UpsertDocument()
@@ -794,7 +793,7 @@ public partial class MainWindow : Window
         record.Notes = Value("Notes");
         Touch(record);
         if (!_store.Documents.Contains(record)) _store.Documents.Add(record);
-        Audit("documents", record.Id, id > 0 ? "update" : "create", old, Snapshot(record));
+        Audit("documents", record.Id, old == "" ? "create" : "update", old, Snapshot(record));
     }
 
     private void UpsertUser()
@@ -810,7 +809,7 @@ public partial class MainWindow : Window
         record.Status = Value("Status");
         Touch(record);
         if (!_store.Users.Contains(record)) _store.Users.Add(record);
-        Audit("users", record.Id, id > 0 ? "update" : "create", old, Snapshot(record));
+        Audit("users", record.Id, old == "" ? "create" : "update", old, Snapshot(record));
     }
 
     private void LoadSelectedRecord(object sender, RoutedEventArgs e)
@@ -981,11 +980,12 @@ public partial class MainWindow : Window
         if (!EnsureLicensedForAction()) return;
         if (_activeGrid?.SelectedItem is not MaintenanceRequest m) return;
         var old = Snapshot(m);
+        var wasCompleted = m.Status == "Tamamlandi";
         m.Status = "Tamamlandi";
         Touch(m);
-        // Only a positive cost is booked as an expense when a request is completed. Pressing it
-        // again books the cost again.
-        if (m.Cost > 0)
+        // Only a positive cost is booked as an expense, and only when the request was not already
+        // completed, so one repair is booked once.
+        if (m.Cost > 0 && !wasCompleted)
         {
             _store.CashMovements.Add(new CashMovement { Id = NextId(_store.CashMovements), Type = "Gider", Category = "Bakım / Arıza", Amount = m.Cost, Date = DateTime.Today.ToString("yyyy-MM-dd"), Description = m.Subject, Source = "Bakım", CreatedAt = Now(), UpdatedAt = Now(), UpdatedBy = CurrentUser() });
         }
@@ -1082,7 +1082,7 @@ public partial class MainWindow : Window
                 return new DebtRow
                 {
                     Apartment = apartment is null ? "#" + group.Key : $"{apartment.Block}-{apartment.ApartmentNo}".Trim('-'),
-                    Person = resident?.FullName ?? apartment?.TenantName ?? apartment?.OwnerName ?? "",
+                    Person = resident?.FullName ?? (string.IsNullOrWhiteSpace(apartment?.TenantName) ? apartment?.OwnerName : apartment.TenantName) ?? "",
                     Phone = resident?.Phone ?? apartment?.Phone ?? "",
                     TotalDebt = remaining,
                     Paid = paid,

@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace SellaRia;
+
+public partial class App : Application
+{
+}
