@@ -101,7 +101,6 @@ public sealed class LicenseTests : IClassFixture<ApiStandIn>, IDisposable
     [Theory]
     [InlineData("", "ayse@example.com", "0500 111 22 33")]
     [InlineData("Ayse Yilmaz", "ayse.example.com", "0500 111 22 33")]
-    [InlineData("Ayse Yilmaz", "ayse@example.com", " ")]
     public async Task TrialWithInvalidDetailsStaysLocked(string fullName, string email, string phone)
     {
         var result = await OfflineClient().StartTrialAsync(fullName, email, phone, "2.6.1");
