@@ -23,7 +23,6 @@ public sealed class ApiStandIn : IDisposable
             UseShellExecute = false,
             RedirectStandardOutput = true
         })!;
-        _process.OutputDataReceived += (_, _) => { };
         _process.BeginOutputReadLine();
         var port = new Uri(BaseUrl).Port;
         for (var waited = Stopwatch.StartNew(); waited.Elapsed < TimeSpan.FromSeconds(30) && !_process.HasExited; Thread.Sleep(100))
