@@ -30,6 +30,7 @@ public partial class MainWindow : Window
     private readonly Dictionary<string, Control> _inputs = new();
     private TextBlock? _moduleHint;
     private bool _licenseUnlocked;
+    private bool _dataFileUnread;
 
     public MainWindow()
     {
@@ -821,7 +822,8 @@ public partial class MainWindow : Window
             // Fields are matched to properties by name. A field with no same-named property is
             // left as it is.
             var property = item.GetType().GetProperty(field.Key);
-            if (property is not null) SetValue(field.Key, Convert.ToString(property.GetValue(item)) ?? "");
+            // Amounts are written in the Turkish form that ToDouble reads back.
+            if (property is not null) SetValue(field.Key, Convert.ToString(property.GetValue(item), System.Globalization.CultureInfo.GetCultureInfo("tr-TR")) ?? "");
         }
     }
 
@@ -876,7 +878,7 @@ public partial class MainWindow : Window
             });
         }
         Touch(record);
-        Audit(table, record.Id, archive ? "delete/archive" : "passive", old, Snapshot(record));
+        Audit(table, record.Id, record.IsDeleted ? "delete/archive" : "passive", old, Snapshot(record));
         SaveStore();
         ShowModule(_currentModule);
     }
@@ -1176,8 +1178,8 @@ public partial class MainWindow : Window
             {
                 var json = File.ReadAllText(_dataPath);
                 // A null deserialization result falls back to an empty store, and any read or
-                // parse failure also resets to empty. The data file is not written until the next
-                // save.
+                // parse failure also resets to empty. The unread data file is copied aside before
+                // the next save overwrites it.
                 _store = JsonSerializer.Deserialize<ApartmanStore>(json, _jsonOptions) ?? new ApartmanStore();
                 // Migration runs on the same JSON text after normal deserialization. It fills only
                 // collections still empty, so a file already in the new shape is left untouched.
@@ -1187,6 +1189,8 @@ public partial class MainWindow : Window
         catch
         {
             _store = new ApartmanStore();
+            _dataFileUnread = true;
+            MessageBox.Show("Veri dosyası okunamadı, program boş kayıtla açıldı. Dosya ilk kayıttan önce yedeklenecek: " + _dataPath, AppName);
         }
         // An empty site name is refilled with the application name after loading.
         if (string.IsNullOrWhiteSpace(_store.Settings.SiteName)) _store.Settings.SiteName = "SellaRia";
@@ -1290,8 +1294,10 @@ public partial class MainWindow : Window
     private void SaveStore()
     {
         // The data folder under the executable directory is created on first save. The file is
-        // always rewritten in full.
+        // always rewritten in full, after a file that could not be read at start is copied aside.
         Directory.CreateDirectory(IOPath.GetDirectoryName(_dataPath)!);
+        if (_dataFileUnread && File.Exists(_dataPath)) File.Copy(_dataPath, _dataPath + DateTime.Now.ToString(".yyyyMMddHHmmss") + ".bak");
+        _dataFileUnread = false;
         File.WriteAllText(_dataPath, JsonSerializer.Serialize(_store, _jsonOptions), Encoding.UTF8);
         RefreshSidebar();
     }
