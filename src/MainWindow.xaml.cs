@@ -1079,16 +1079,16 @@ public partial class MainWindow : Window
                 // TotalDebt sums the full Amount of every open due in the group, and Paid sums
                 // what was paid on them. Remaining is their difference. For example, dues of 500
                 // and 500 with 200 paid give TotalDebt 1000, Paid 200 and Remaining 800.
-                var remaining = group.Sum(x => x.Amount);
+                var total = group.Sum(x => x.Amount);
                 var paid = group.Sum(x => x.PaidAmount);
                 return new DebtRow
                 {
                     Apartment = apartment is null ? "#" + group.Key : $"{apartment.Block}-{apartment.ApartmentNo}".Trim('-'),
                     Person = resident?.FullName ?? (string.IsNullOrWhiteSpace(apartment?.TenantName) ? apartment?.OwnerName : apartment.TenantName) ?? "",
                     Phone = resident?.Phone ?? apartment?.Phone ?? "",
-                    TotalDebt = remaining,
+                    TotalDebt = total,
                     Paid = paid,
-                    Remaining = remaining - paid,
+                    Remaining = total - paid,
                     Status = group.Any(x => DateTime.TryParse(x.DueDate, out var d) && d.Date < DateTime.Today) ? "Gecikmiş" : "Bekliyor"
                 };
             })
