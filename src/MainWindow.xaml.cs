@@ -837,7 +837,7 @@ public partial class MainWindow : Window
             MessageBox.Show("Silmek veya pasifleştirmek için bir kayıt seçin.", AppName);
             return;
         }
-        var table = TypeFor(_currentModule);
+        var table = TableNameFor(_currentModule);
         var warning = _currentModule switch
         {
             ModuleKey.Apartments => "Bu daireye bağlı aidat, ödeme ve sakin kayıtları olabilir. Silmek yerine pasifleştirmek daha güvenlidir. Devam edilsin mi?",
@@ -1031,8 +1031,8 @@ public partial class MainWindow : Window
 
     private bool RestoreByKey(string table, int id)
     {
-        // The table keys must match the names written by TypeFor and the Audit calls. An unknown
-        // key returns false, and the DeletedRecord entry is then kept.
+        // The table keys must match the names written by TableNameFor and the Audit calls. An
+        // unknown key returns false, and the DeletedRecord entry is then kept.
         SoftRecord? record = table switch
         {
             "apartments" => _store.Apartments.FirstOrDefault(x => x.Id == id),
@@ -1467,7 +1467,7 @@ public partial class MainWindow : Window
     /// These table names go into audit entries and deleted records, and they must match the keys in
     /// RestoreByKey.
     /// </summary>
-    private string TypeFor(ModuleKey module) => module switch
+    private string TableNameFor(ModuleKey module) => module switch
     {
         ModuleKey.Apartments => "apartments",
         ModuleKey.Residents => "residents",
