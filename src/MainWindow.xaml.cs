@@ -289,7 +289,6 @@ public partial class MainWindow : Window
         host.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
         host.Children.Add(_moduleHint);
         _activeGrid = DataGridFor(ActiveRecords(module));
-        _activeGrid.SelectionChanged += (_, _) => { };
         Grid.SetRow(_activeGrid, 1);
         host.Children.Add(_activeGrid);
         Grid.SetRow(host, 1);
@@ -449,7 +448,7 @@ public partial class MainWindow : Window
         Grid.SetRow(info, 1);
         root.Children.Add(Card(info, 1));
         return root;
-	    }
+    }
 
     private async void StartTrialFromLicenseView(object sender, RoutedEventArgs e)
     {
@@ -520,17 +519,13 @@ public partial class MainWindow : Window
         return border;
     }
 
-    private DataGrid DataGridFor(IEnumerable rows)
+    private DataGrid DataGridFor(IEnumerable rows) => new()
     {
-        var grid = new DataGrid
-        {
-            ItemsSource = rows,
-            AutoGenerateColumns = true,
-            HorizontalScrollBarVisibility = ScrollBarVisibility.Auto,
-            VerticalScrollBarVisibility = ScrollBarVisibility.Auto
-        };
-        return grid;
-    }
+        ItemsSource = rows,
+        AutoGenerateColumns = true,
+        HorizontalScrollBarVisibility = ScrollBarVisibility.Auto,
+        VerticalScrollBarVisibility = ScrollBarVisibility.Auto
+    };
 
     private static TextBox ReadOnlyText(string text) => new()
     {
