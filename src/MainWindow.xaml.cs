@@ -1,12 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Text.Json;
-using System.Net.Http;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -818,7 +817,7 @@ public partial class MainWindow : Window
             // left as it is.
             var property = item.GetType().GetProperty(field.Key);
             // Amounts are written in the Turkish form that ToDouble reads back.
-            if (property is not null) SetValue(field.Key, Convert.ToString(property.GetValue(item), System.Globalization.CultureInfo.GetCultureInfo("tr-TR")) ?? "");
+            if (property is not null) SetValue(field.Key, Convert.ToString(property.GetValue(item), CultureInfo.GetCultureInfo("tr-TR")) ?? "");
         }
     }
 
@@ -1356,7 +1355,7 @@ public partial class MainWindow : Window
     /// the decimal point before the invariant parse, so "1.250,50" becomes 1250.50. Text that still
     /// fails to parse yields 0.
     /// </summary>
-    private static double ToDouble(string value) => double.TryParse((value ?? "").Replace(".", "").Replace(",", "."), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var n) ? n : 0;
+    private static double ToDouble(string value) => double.TryParse((value ?? "").Replace(".", "").Replace(",", "."), NumberStyles.Any, CultureInfo.InvariantCulture, out var n) ? n : 0;
     /// <summary>
     /// All stored dates are normalised to yyyy-MM-dd, which lets string ordering such as
     /// UpcomingText's follow calendar order.
