@@ -1187,7 +1187,7 @@ public partial class MainWindow : Window
             MessageBox.Show("Veri dosyası okunamadı, program boş kayıtla açıldı. Dosya ilk kayıttan önce yedeklenecek: " + _dataPath, AppName);
         }
         // An empty site name is refilled with the application name after loading.
-        if (string.IsNullOrWhiteSpace(_store.Settings.SiteName)) _store.Settings.SiteName = "SellaRia";
+        if (string.IsNullOrWhiteSpace(_store.Settings.SiteName)) _store.Settings.SiteName = AppName;
         // The default administrator user is added only when no user has its e-mail, compared
         // case-insensitively, so reloading never duplicates it.
         if (!_store.Users.Any(x => x.Email.Equals("deniz.arslan@suite.example", StringComparison.OrdinalIgnoreCase)))
